@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using System.Management;
+using System.IO;
+using System.Xml;
+using System.Diagnostics;
+
+namespace InstallInfoGenerator
+{
+    internal class CheckAntiVirus
+    {
+        string AntiVirusProduct = string.Empty;
+        string AntiVirusVersion = string.Empty;
+        string AntiVirusPath = string.Empty;
+
+        public void AntiVirusInformation()
+        {
+            CheckInstalledAntiVirusProduct();
+            XMLParse();
+        }
+
+        public void CheckInstalledAntiVirusProduct()
+        {
+            try
+            {
+                string machineName = "\\\\" + Environment.MachineName;
+                string wmipath = machineName + "\\root\\SecurityCenter2";
+                ConnectionOptions conn = new ConnectionOptions();
+                conn.EnablePrivileges = true;
+                conn.Impersonation = ImpersonationLevel.Impersonate;
+
+                ManagementScope scope = new ManagementScope(wmipath, conn);
+                scope.Connect();
+                ObjectQuery xyz = new ObjectQuery("SELECT * FROM AntivirusProduct");
+                ManagementObjectSearcher abc = new ManagementObjectSearcher(scope, xyz);
+                ManagementObjectCollection allProductCollection = abc.Get();
+
+                if (allProductCollection.Count < 1)
+                {
+                    try
+                    {
+                        var scope1 = new ManagementScope(machineName + "\\root\\SecurityCenter", conn);
+                        scope1.Connect();
+                        ObjectQuery xyz1 = new ObjectQuery("SELECT * FROM AntivirusProduct");
+                        ManagementObjectSearcher abc1 = new ManagementObjectSearcher(scope1, xyz1);
+                        allProductCollection = abc1.Get();
+                    }
+                    catch { }
+                }
+
+                try
+                {
+                    string AntiVirusProductName = string.Empty;
+                    string AntiVirusFilePath = string.Empty;
+
+                    if (allProductCollection.Count > 0)
+                    {
+                        foreach (ManagementObject instance in allProductCollection)
+                        {
+                            if (!string.IsNullOrEmpty(AntiVirusProduct))
+                            {
+                                AntiVirusProductName = instance["displayName"].ToString();
+                                AntiVirusFilePath = instance["pathToSignedProductExe"].ToString();
+                                AntiVirusVersion = GetAntiVirusVersion(AntiVirusFilePath);
+                                AntiVirusProductName = AntiVirusProductName + " " + AntiVirusVersion;
+                                AntiVirusProduct = AntiVirusProduct + ", " + AntiVirusProductName;
+                            }
+                            else
+                            {
+                                AntiVirusProduct = instance["displayName"].ToString();
+                                AntiVirusFilePath = instance["pathToSignedProductExe"].ToString();
+                                AntiVirusVersion = GetAntiVirusVersion(AntiVirusFilePath);
+                                AntiVirusProduct = AntiVirusProduct + " " + AntiVirusVersion;
+                            }
+
+                        }
+                    }
+                }
+                catch { }
+
+            }
+            catch { }
+        }
+
+        public string GetAntiVirusVersion(string AntiVirusFilePath)
+        {
+            try
+            {
+                String AntiVirusVersion = string.Empty;
+                String filepath = string.Empty;
+                if (File.Exists(AntiVirusFilePath) == true)
+                {
+                    filepath = AntiVirusFilePath;
+                }
+                else if (AntiVirusFilePath.Contains("%ProgramFiles%") == true)
+                {
+                    int slashIndex = AntiVirusFilePath.LastIndexOf('%');
+                    AntiVirusFilePath = AntiVirusFilePath.Substring(slashIndex + 1);
+                    String defPath = Environment.ExpandEnvironmentVariables("%systemdrive%") + @"\Program Files" + AntiVirusFilePath;
+                    if (File.Exists(defPath) == true)
+                    {
+                        filepath = defPath;
+                    }
+                    else
+                    {
+                        filepath = Environment.ExpandEnvironmentVariables("%systemdrive%") + @"\Program Files(x86)" + AntiVirusFilePath;
+
+                    }
+                }
+                if (File.Exists(filepath) == true)
+                {
+                    AntiVirusVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(filepath).ProductVersion;
+                    return AntiVirusVersion;
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            catch
+            {
+                return null;
+            }
+
+        }
+
+        public void XMLParse()
+        {
+            string InstallInfoXml = "Installinfo.xml";
+
+            XmlDocument x1 = new XmlDocument();
+            x1.Load(InstallInfoXml);
+
+            XmlNodeList NodeList = x1.GetElementsByTagName("AntiVirus");
+            NodeList[0].ChildNodes[0].InnerText = AntiVirusProduct;
+
+            x1.Save(InstallInfoXml);
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using System;
+using Microsoft.Win32;
+using System.IO;
+using System.Xml;
+using System.Xml.XPath;
+using System.Xml.Xsl;
+using System.Text.RegularExpressions;
+using Microsoft.Web.Administration;
+using System.Net.Sockets;
+using System.Net.NetworkInformation; 
+
+namespace InstallInfoGenerator
+{
+    class IIS
+    {
+        private RegistryKey key;
+        private String Version;
+        private string Version1;
+        
+        private string isiis51installed;
+        private string isiis60installed;
+        private string isiis70installed;
+        private string isiis75installed;
+        private string isiis80installed;
+
+        public void IIS1()
+        {
+            IISInfo();
+            XMLParse();
+        }
+
+        public void IISInfo()
+        {
+            try
+            {
+                key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\INetStp");
+                if (key != null)
+                {
+                    Version = (String)key.GetValue("VersionString");
+                    String iispath = (String)key.GetValue("InstallPath");
+
+                    if (File.Exists(iispath + @"\Microsoft.Web.Management.dll") && (Version != null))
+                    {
+                        Version1 = Regex.Replace(Version, @"[a-zA-Z ]", "");
+                        if (Version1 == "8.0")
+                        {
+                            isiis80installed = iispath;
+                        }
+                        else if (Version1 == "7.5")
+                        {
+                            isiis75installed = iispath;
+                        }
+                        else if (Version1 == "7.0")
+                        {
+                            isiis70installed = iispath;
+                        }
+                        else if (Version1 == "6.0")
+                        {
+                            isiis60installed = iispath;
+                        }
+                        else if (Version1 == "5.1")
+                        {
+                            isiis51installed = iispath;
+                        }
+
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+        public void XMLParse()
+        {
+            try
+            {
+                string InstallInfoXml = "Installinfo.xml";
+
+                XmlDocument x1 = new XmlDocument();
+                x1.Load(InstallInfoXml);
+
+                XmlNodeList NodeList = x1.GetElementsByTagName("IIS");
+                NodeList[0].ChildNodes[0].InnerText = isiis80installed;
+                NodeList[0].ChildNodes[1].InnerText = isiis75installed;
+                NodeList[0].ChildNodes[2].InnerText = isiis70installed;
+                NodeList[0].ChildNodes[3].InnerText = isiis60installed;
+                NodeList[0].ChildNodes[4].InnerText = isiis51installed;
+
+                x1.Save(InstallInfoXml);
+            }
+            catch (Exception ex)
+            {
+            }
+
+        }
+
+        public static bool IsFindIISPortNumber(string customPortNumber)
+        {
+            bool findPortNumber = true;
+
+            try
+            {
+                using (ServerManager iisManager = new ServerManager())
+                {
+                    foreach (Site currentSite in iisManager.Sites)
+                    {
+                        foreach (Binding binding in currentSite.Bindings)
+                        {
+                            if (binding.Protocol == "http")
+                            {
+
+                                string bindingInfo = binding.BindingInformation.ToString();
+                                int ToDisplay = bindingInfo.Length;
+
+                                if (bindingInfo.Substring(2, ToDisplay - 3).Equals(customPortNumber))
+                                {
+                                    findPortNumber = false;
+                                    break;
+                                }
+
+
+                            }
+                        }
+                    }
+                }
+            }
+
+            catch (Exception ex)
+            {
+            }
+            return findPortNumber;
+        }
+
+    }
+}

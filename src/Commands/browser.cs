@@ -1,0 +1,116 @@
+using System;
+using Microsoft.Win32;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Xsl;
+using System.Xml.XPath;
+using System.Diagnostics;
+using System.IO;
+
+namespace InstallInfoGenerator
+{
+    internal class Browser
+    {
+        private String Version;
+        private String Version1;
+        private String Path;
+        private RegistryKey key;
+        private string isIEinstalledVersion;
+        private string isFirefoxinstalledVersion;
+        private string isChromeinstalledVersion;
+        private string isSafariinstalledVersion;
+        private string isOperainstalledVersion;
+        public void Browsers()
+        {
+            InternetExplorer();
+            FireFox();
+            Opera();
+            Safari();
+
+            XMLParse();
+
+        }
+
+        public void InternetExplorer()
+        {
+            key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
+            if (key != null)
+            {
+                Version = (String)key.GetValue("Version");
+                if (Version != null)
+                {
+                    Version1 = Regex.Match(Version, @"...", RegexOptions.None).Value;
+                    if (Version1 != null)
+                    {
+                        isIEinstalledVersion = Version1;
+                    }
+                }
+            }
+        }
+
+        public void FireFox()
+        {
+            key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Mozilla\Mozilla Firefox");
+            if (key != null)
+            {
+                Version = (String)key.GetValue("CurrentVersion");
+                if (Version != null)
+                {
+                    Version1 = Regex.Match(Version, @"...", RegexOptions.None).Value;
+                    if (Version1 != null)
+                    {
+                        isFirefoxinstalledVersion = Version1.Trim(new char[] { '.' });
+                    }
+                }
+            }
+        }
+
+        public void Opera()
+        {
+            key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Opera Software");
+            if (key != null)
+            {
+                Path = (String)key.GetValue("Last CommandLine");
+                if (Path != null)
+                {
+                    if (IntPtr.Size == 4)
+                    {
+                        if (File.Exists(Path) == true)
+                        {
+                            isOperainstalledVersion = FileVersionInfo.GetVersionInfo(Path).ProductVersion;
+                        }
+                    }
+                }
+            }
+        }
+
+        public void Safari()
+        {
+            key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Apple Computer, Inc.\Safari");
+            if (key != null)
+            {
+                Path = (String)key.GetValue("Version");
+                if (Path != null)
+                {
+                    isSafariinstalledVersion = Path;
+                }
+            }
+        }
+
+        public void XMLParse()
+        {
+            string InstallInfoXml = "Installinfo.xml";
+
+            XmlDocument x1 = new XmlDocument();
+            x1.Load(InstallInfoXml);
+
+            XmlNodeList NodeList = x1.GetElementsByTagName("Browsers");
+            NodeList[0].ChildNodes[1].InnerText = isFirefoxinstalledVersion;
+            NodeList[0].ChildNodes[0].InnerText = isIEinstalledVersion;
+            NodeList[0].ChildNodes[2].InnerText = isOperainstalledVersion;
+            NodeList[0].ChildNodes[3].InnerText = isSafariinstalledVersion;
+
+            x1.Save(InstallInfoXml);
+        }
+    }
+}

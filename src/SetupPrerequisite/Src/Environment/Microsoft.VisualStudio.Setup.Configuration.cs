@@ -1,0 +1,50 @@
+namespace Microsoft.VisualStudio.Setup.Configuration
+{
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    using System.Runtime.Versioning;
+
+    [ComImport, Guid("6380BCFF-41D3-4B2E-8B2E-BF8A6810C848"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IEnumSetupInstances
+    {
+        void Next([In, MarshalAs(UnmanagedType.U4)] int celt, [MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.Interface), Out] Microsoft.VisualStudio.Setup.Configuration.ISetupInstance[] rgelt, [MarshalAs(UnmanagedType.U4)] out int pceltFetched);
+    }
+
+    [ComImport, Guid("89143C9A-05AF-49B0-B717-72E218A2185C"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupInstance2 : Microsoft.VisualStudio.Setup.Configuration.ISetupInstance
+    {
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetInstallationPath();
+        [return: MarshalAs(UnmanagedType.U4)]
+        Microsoft.VisualStudio.Setup.Configuration.InstanceState GetState();
+        [return: MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_UNKNOWN)]
+        Microsoft.VisualStudio.Setup.Configuration.ISetupPackageReference[] GetPackages();
+    }
+
+    [ComImport, Guid("DA8D8A16-B2B6-4487-A2F1-594CCCCD6BF5"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupPackageReference
+    {
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetId();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetType();
+    }
+
+    [ComImport, Guid("26AAB78C-4A60-49D6-AF3B-3C35BC93365D"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupConfiguration2 : Microsoft.VisualStudio.Setup.Configuration.ISetupConfiguration
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Microsoft.VisualStudio.Setup.Configuration.IEnumSetupInstances EnumAllInstances();
+    }
+
+    [Flags]
+    public enum InstanceState : uint
+    {
+        None = 0,
+        Local = 1,
+        Registered = 2,
+        NoRebootRequired = 4,
+        Complete = uint.MaxValue,
+    }
+}
