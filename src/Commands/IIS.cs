@@ -74,7 +74,7 @@ namespace InstallInfoGenerator
         {
             try
             {
-                string InstallInfoXml = "Installinfo.xml";
+                string InstallInfoXml = "InstallInfo.xml";
 
                 XmlDocument x1 = new XmlDocument();
                 x1.Load(InstallInfoXml);

@@ -200,7 +200,7 @@ namespace InstallInfoGenerator
 
         public void XMLParse()
         {
-            string InstallInfoXml = "Installinfo.xml";
+            string InstallInfoXml = "InstallInfo.xml";
 
             XmlDocument x1 = new XmlDocument();
             x1.Load(InstallInfoXml);

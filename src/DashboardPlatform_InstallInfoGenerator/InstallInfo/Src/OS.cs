@@ -139,7 +139,7 @@ namespace InstallInfoGenerator
         /// <see cref="OSInformation"/>
         public void XMLParse()
         {
-            string xmlFile = "Installinfo.xml";
+            string xmlFile = "InstallInfo.xml";
             XmlDocument allInstalledVersion = new XmlDocument();
             allInstalledVersion.XmlResolver = null;
             allInstalledVersion.Load(xmlFile);

@@ -38,6 +38,21 @@ namespace Microsoft.VisualStudio.Setup.Configuration
         Microsoft.VisualStudio.Setup.Configuration.IEnumSetupInstances EnumAllInstances();
     }
 
+    [ComImport, Guid("42843719-DB4C-46C2-8E7C-64F1816EFD5B"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupConfiguration
+    {
+    }
+
+    [ComImport, Guid("B41463C3-8866-43B5-BC33-2B0676F7F42E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupInstance
+    {
+    }
+
+    [ComImport, Guid("42B21B78-6192-463E-87BF-D577838F1D5C"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface ISetupHelper
+    {
+    }
+
     [Flags]
     public enum InstanceState : uint
     {
