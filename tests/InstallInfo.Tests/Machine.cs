@@ -21,13 +21,18 @@ namespace InstallInfoGenerator.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "InstallInfo.Tests.Registry." + Process.GetCurrentProcess().Id));
         }
 
-        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "InstallInfo.Tests." + Guid.NewGuid().ToString("N"));
+        /// <summary>The folder above the program's, which also holds %windir% and the port finder.</summary>
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "InstallInfo.Tests." + Guid.NewGuid().ToString("N"));
+
+        protected readonly string Folder;
 
         protected string Output;
 
         protected Machine()
         {
+            Folder = Path.Combine(Root, "InstallInfo");
             Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("windir", Path.Combine(Root, "Windows"));
             Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
             foreach (string file in new[] { "InstallInfo.exe", "InstallInfoTemplate.xml" })
             {
@@ -84,7 +89,7 @@ namespace InstallInfoGenerator.Tests
 
         public void Dispose()
         {
-            Directory.Delete(Folder, true);
+            Directory.Delete(Root, true);
         }
     }
 }

@@ -126,7 +126,7 @@ namespace InstallInfoGenerator
                                    UseShellExecute = false,
                                    RedirectStandardOutput = true,
                                    FileName = "..\\Find Dashboard IIS Port Number\\FindDashboardIISPortNo.exe",
-                                   Arguments = args[3],
+                                   Arguments = GetPortNo(10, "IIS"),
                                    WindowStyle = ProcessWindowStyle.Hidden
 
                                }
@@ -147,6 +147,7 @@ namespace InstallInfoGenerator
                 }
                 if (IsRepalceInstallInfoXMLFile())
                 {  
+                XMLParsesMinimalInstall(isMinimalInstalled);
                 DashboardPlatform DashboardPlatform = new DashboardPlatform();
                 DashboardPlatform.InstallLocation();
                 DashboardPlatformKeys DashboardPlatformKeys = new DashboardPlatformKeys();
@@ -246,6 +247,25 @@ namespace InstallInfoGenerator
                     PortNumber[0].ChildNodes[9].InnerText = portNumber;
                     allInstalledVersion.Save(xmlFile);
                 }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static void XMLParsesMinimalInstall(string minimalInstall)
+        {
+            try
+            {
+                string xmlFile = "InstallInfo.xml";
+                XmlDocument allInstalledVersion = new XmlDocument();
+                allInstalledVersion.XmlResolver = null;
+                allInstalledVersion.Load(xmlFile);
+                foreach (XmlNode MinimalInstall in allInstalledVersion.GetElementsByTagName("MinimalInstall"))
+                {
+                    MinimalInstall.InnerText = minimalInstall;
+                }
+                allInstalledVersion.Save(xmlFile);
             }
             catch (Exception)
             {
