@@ -13,22 +13,26 @@ namespace InstallInfoGenerator.Tests
         public void DashboardVersionsGetTheirPathsAndTheKeysThatNameThem()
         {
             string key124 = "M:" + Convert.ToBase64String(Encoding.ASCII.GetBytes("xx1y2yyy4yyy0yyz"));
-            Set(@"SOFTWARE\Syncfusion\Dashboard Server\12.4.0.20", "", "/opt/server/12.4");
-            Set(@"SOFTWARE\Syncfusion\Dashboard Server\12.3.0.10", "", "/opt/server/12.3");
+            foreach (string product in new[] { "Dashboard Server", "Dashboard Platform SDK" })
+            {
+                Set(@"SOFTWARE\Syncfusion\" + product + @"\12.4.0.20", "", "/opt/" + product + "/12.4");
+                Set(@"SOFTWARE\Syncfusion\" + product + @"\12.3.0.10", "", "/opt/" + product + "/12.3");
+            }
             Set(@"SOFTWARE\Syncfusion\Dashboard Server\Keys", key124, "");
-            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\3.2.0.40", "", "/opt/sdk");
-            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "@a3bec2dee0f=", "");
-            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "@a3bec2dee0f", "");
-            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "Xa3bec2dee0f=", "");
+            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "@a1b2cde4fgh0i=", "");
+            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "@a1b2cde4fgh0i", "");
+            Set(@"SOFTWARE\Syncfusion\Dashboard Platform SDK\Keys", "Xa1b2cde4fgh0i=", "");
 
             Run("false", "install");
 
-            Assert.Equal("/opt/server/12.4", Select("//DashboardServer[@Version='12.4.0.20']/InstalledPath")[0].InnerText);
-            Assert.Equal("/opt/server/12.3", Select("//DashboardServer[@Version='12.3.0.10']/InstalledPath")[0].InnerText);
+            Assert.Equal("/opt/Dashboard Server/12.4", Select("//DashboardServer[@Version='12.4.0.20']/InstalledPath")[0].InnerText);
+            Assert.Equal("/opt/Dashboard Server/12.3", Select("//DashboardServer[@Version='12.3.0.10']/InstalledPath")[0].InnerText);
             Assert.Equal(key124, Select("//DashboardServer[@Version='12.4.0.20']/Keys/Key")[0].InnerText);
             Assert.Empty(Select("//DashboardServer[@Version='12.3.0.10']/Keys/Key"));
-            Assert.Equal("/opt/sdk", Select("//DashboardPlatformSDK[@Version='3.2.0.40']/InstalledPath")[0].InnerText);
-            Assert.Equal("@a3bec2dee0f=", ((XmlNode)Assert.Single(Select("//DashboardPlatformSDK/Keys/Key"))).InnerText);
+            Assert.Equal("/opt/Dashboard Platform SDK/12.4", Select("//DashboardPlatformSDK[@Version='12.4.0.20']/InstalledPath")[0].InnerText);
+            Assert.Equal("/opt/Dashboard Platform SDK/12.3", Select("//DashboardPlatformSDK[@Version='12.3.0.10']/InstalledPath")[0].InnerText);
+            Assert.Equal("@a1b2cde4fgh0i=", ((XmlNode)Assert.Single(Select("//DashboardPlatformSDK/Keys/Key"))).InnerText);
+            Assert.Empty(Select("//DashboardPlatformSDK[@Version='12.3.0.10']/Keys/Key"));
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace InstallInfoGenerator
             XmlElement createNode;
             XmlElement childNode;
             XmlNodeList node = allInstalledVersion.SelectNodes("//" + rootNodeName);
+            verionsInstalled = null;
             foreach (XmlNode version1 in node)
             {
                 XmlNode platformNode = allInstalledVersion.GetElementsByTagName(currentPlatform)[checkSiblingNode];
