@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -81,7 +82,7 @@ namespace InstallInfoGenerator.Tests
 
             Assert.Equal("11.", Node("Browsers", 0));
             Assert.Equal("68", Node("Browsers", 1));
-            Assert.Equal(IntPtr.Size == 4 ? "1.0.0.0" : "", Node("Browsers", 2));
+            Assert.Equal(IntPtr.Size == 4 ? FileVersionInfo.GetVersionInfo(Path.Combine(Folder, "InstallInfo.exe")).ProductVersion : "", Node("Browsers", 2));
             Assert.Equal("5.1.7", Node("Browsers", 3));
         }
 
