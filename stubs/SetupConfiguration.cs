@@ -2,8 +2,10 @@
 // It lists the instances kept in the registry under HKLM\SOFTWARE\stubs\VisualStudio\Setup\Instances\<instance id>:
 // value InstallationPath (string), value State (DWORD of InstanceState flags), and a subkey Packages
 // with one value a package, its name the package id and its data the package type (Workload, Component).
+// The members that the project does not call only hold their COM slots and throw.
 namespace Microsoft.VisualStudio.Setup.Configuration
 {
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using Microsoft.Win32;
@@ -28,6 +30,10 @@ namespace Microsoft.VisualStudio.Setup.Configuration
             }
             return new EnumSetupInstances(instances);
         }
+
+        IEnumSetupInstances ISetupConfiguration2.EnumInstances() => throw new NotImplementedException();
+        ISetupInstance ISetupConfiguration2.GetInstanceForCurrentProcess() => throw new NotImplementedException();
+        ISetupInstance ISetupConfiguration2.GetInstanceForPath(string path) => throw new NotImplementedException();
     }
 
     class EnumSetupInstances : IEnumSetupInstances
@@ -81,6 +87,14 @@ namespace Microsoft.VisualStudio.Setup.Configuration
         {
             return packages;
         }
+
+        string ISetupInstance2.GetInstanceId() => throw new NotImplementedException();
+        System.Runtime.InteropServices.ComTypes.FILETIME ISetupInstance2.GetInstallDate() => throw new NotImplementedException();
+        string ISetupInstance2.GetInstallationName() => throw new NotImplementedException();
+        string ISetupInstance2.GetInstallationVersion() => throw new NotImplementedException();
+        string ISetupInstance2.GetDisplayName(int lcid) => throw new NotImplementedException();
+        string ISetupInstance2.GetDescription(int lcid) => throw new NotImplementedException();
+        string ISetupInstance2.ResolvePath(string pwszRelativePath) => throw new NotImplementedException();
     }
 
     class SetupPackageReference : ISetupPackageReference
@@ -103,5 +117,10 @@ namespace Microsoft.VisualStudio.Setup.Configuration
         {
             return type;
         }
+
+        string ISetupPackageReference.GetVersion() => throw new NotImplementedException();
+        string ISetupPackageReference.GetChip() => throw new NotImplementedException();
+        string ISetupPackageReference.GetLanguage() => throw new NotImplementedException();
+        string ISetupPackageReference.GetBranch() => throw new NotImplementedException();
     }
 }

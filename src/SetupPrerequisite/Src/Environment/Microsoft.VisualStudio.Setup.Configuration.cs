@@ -14,8 +14,22 @@ namespace Microsoft.VisualStudio.Setup.Configuration
     [ComImport, Guid("89143C9A-05AF-49B0-B717-72E218A2185C"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISetupInstance2 : Microsoft.VisualStudio.Setup.Configuration.ISetupInstance
     {
+        // COM interop lays out the vtable from this interface's own methods, so ISetupInstance's come first.
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetInstanceId();
+        System.Runtime.InteropServices.ComTypes.FILETIME GetInstallDate();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetInstallationName();
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetInstallationPath();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetInstallationVersion();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetDisplayName([In, MarshalAs(UnmanagedType.U4)] int lcid);
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetDescription([In, MarshalAs(UnmanagedType.U4)] int lcid);
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string ResolvePath([In, MarshalAs(UnmanagedType.LPWStr)] string pwszRelativePath);
         [return: MarshalAs(UnmanagedType.U4)]
         Microsoft.VisualStudio.Setup.Configuration.InstanceState GetState();
         [return: MarshalAs(UnmanagedType.SafeArray, SafeArraySubType=VarEnum.VT_UNKNOWN)]
@@ -28,12 +42,27 @@ namespace Microsoft.VisualStudio.Setup.Configuration
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetId();
         [return: MarshalAs(UnmanagedType.BStr)]
+        string GetVersion();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetChip();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetLanguage();
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetBranch();
+        [return: MarshalAs(UnmanagedType.BStr)]
         string GetType();
     }
 
     [ComImport, Guid("26AAB78C-4A60-49D6-AF3B-3C35BC93365D"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISetupConfiguration2 : Microsoft.VisualStudio.Setup.Configuration.ISetupConfiguration
     {
+        // COM interop lays out the vtable from this interface's own methods, so ISetupConfiguration's come first.
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Microsoft.VisualStudio.Setup.Configuration.IEnumSetupInstances EnumInstances();
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Microsoft.VisualStudio.Setup.Configuration.ISetupInstance GetInstanceForCurrentProcess();
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Microsoft.VisualStudio.Setup.Configuration.ISetupInstance GetInstanceForPath([In, MarshalAs(UnmanagedType.LPWStr)] string path);
         [return: MarshalAs(UnmanagedType.Interface)]
         Microsoft.VisualStudio.Setup.Configuration.IEnumSetupInstances EnumAllInstances();
     }
