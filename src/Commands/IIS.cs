@@ -110,9 +110,9 @@ namespace InstallInfoGenerator
                             {
 
                                 string bindingInfo = binding.BindingInformation.ToString();
-                                int ToDisplay = bindingInfo.Length;
+                                string[] ToDisplay = bindingInfo.Split(':');
 
-                                if (bindingInfo.Substring(2, ToDisplay - 3).Equals(customPortNumber))
+                                if (ToDisplay[ToDisplay.Length - 2].Equals(customPortNumber))
                                 {
                                     findPortNumber = false;
                                     break;

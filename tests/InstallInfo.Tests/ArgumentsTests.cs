@@ -97,9 +97,12 @@ namespace InstallInfoGenerator.Tests
             Assert.False(IIS.IsFindIISPortNumber("9090"));
             Assert.True(IIS.IsFindIISPortNumber("443"));
             Assert.True(IIS.IsFindIISPortNumber("9091"));
+            Assert.False(IIS.IsFindIISPortNumber("8081"));
+            Assert.False(IIS.IsFindIISPortNumber("8082"));
         }
 
-        /// <summary>IIS's configuration: a default site on port 80, and DashboardSite on https 443 and http 9090.</summary>
+        /// <summary>IIS's configuration: a default site on port 80, DashboardSite on https 443 and http 9090,
+        /// and a site on one address's port 8081 and one host's port 8082.</summary>
         void ApplicationHost()
         {
             string config = Path.Combine(Root, "Windows", "System32", "inetsrv", "config");
@@ -109,6 +112,8 @@ namespace InstallInfoGenerator.Tests
                 "<site name=\"Default Web Site\"><bindings><binding protocol=\"http\" bindingInformation=\"*:80:\" /></bindings></site>" +
                 "<site name=\"DashboardSite\"><bindings><binding protocol=\"https\" bindingInformation=\"*:443:\" />" +
                 "<binding protocol=\"http\" bindingInformation=\"*:9090:\" /></bindings></site>" +
+                "<site name=\"Other\"><bindings><binding protocol=\"http\" bindingInformation=\"127.0.0.1:8081:\" />" +
+                "<binding protocol=\"http\" bindingInformation=\"*:8082:other.example\" /></bindings></site>" +
                 "</sites></system.applicationHost></configuration>");
         }
     }
