@@ -39,7 +39,7 @@ namespace InstallInfoGenerator
                 Version = (String)key.GetValue("Version");
                 if (Version != null)
                 {
-                    Version1 = Regex.Match(Version, @"...", RegexOptions.None).Value;
+                    Version1 = Regex.Match(Version, @"\d+\.\d+", RegexOptions.None).Value;
                     if (Version1 != null)
                     {
                         isIEinstalledVersion = Version1;

@@ -34,6 +34,10 @@ namespace InstallInfoGenerator
             {
                 is2017installedPath = System.IO.Path.Combine(is2017installedPath, @"Common7\IDE\devenv.exe");
             }
+            else
+            {
+                is2017installedPath = string.Empty;
+            }
 
             key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\14.0");
             if (key != null)

@@ -32,6 +32,7 @@ namespace InstallInfoGenerator.Tests
         {
             Folder = Path.Combine(Root, "InstallInfo");
             Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
             Environment.SetEnvironmentVariable("windir", Path.Combine(Root, "Windows"));
             Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
             foreach (string file in new[] { "InstallInfo.exe", "InstallInfoTemplate.xml" })

@@ -34,6 +34,15 @@ namespace InstallInfoGenerator.Tests
             Assert.Equal("/opt/Dashboard Platform SDK/12.3", Select("//DashboardPlatformSDK[@Version='12.3.0.10']/InstalledPath")[0].InnerText);
             Assert.Equal("@a1b2cde4fgh0i=", ((XmlNode)Assert.Single(Select("//DashboardPlatformSDK/Keys/Key"))).InnerText);
             Assert.Empty(Select("//DashboardPlatformSDK[@Version='12.3.0.10']/Keys/Key"));
+
+            // A version already listed gets the path in its own node, whether it is listed first or last.
+            foreach (string version in new[] { "12.4.0.20", "12.3.0.10" })
+            {
+                new DashboardPlatform().XMLParseInstalled(version, "InstalledPath", "/opt/again", "DashboardServer", "DashboardServerStudios");
+            }
+            Assert.Equal(2, Select("//DashboardServer").Count);
+            Assert.Equal(2, Select("//DashboardServer[@Version='12.4.0.20']/InstalledPath").Count);
+            Assert.Equal(2, Select("//DashboardServer[@Version='12.3.0.10']/InstalledPath").Count);
         }
 
         [Fact]
@@ -80,7 +89,7 @@ namespace InstallInfoGenerator.Tests
 
             Run("false", "install");
 
-            Assert.Equal("11.", Node("Browsers", 0));
+            Assert.Equal("11.0", Node("Browsers", 0));
             Assert.Equal("68", Node("Browsers", 1));
             Assert.Equal(IntPtr.Size == 4 ? FileVersionInfo.GetVersionInfo(Path.Combine(Folder, "InstallInfo.exe")).ProductVersion : "", Node("Browsers", 2));
             Assert.Equal("5.1.7", Node("Browsers", 3));
@@ -152,15 +161,24 @@ namespace InstallInfoGenerator.Tests
             Assert.Equal(vs2017 + @"/Common7\IDE\devenv.exe", Node("VSIDE", 0));
             Assert.Equal(Folder + @"/vs14\devenv.exe", Node("VSIDE", 1));
             Assert.Equal("", Node("VSIDE", 3));
+
+            File.Delete(vs2017 + @"/Common7\IDE\devenv.exe");
+            Run("false", "install");
+            Assert.Equal("", Node("VSIDE", 0));
         }
 
         [Fact]
-        public void GetVS2017InstanceTellsWhetherAUniversalWorkloadIsInstalled()
+        public void GetVS2017InstanceTellsWhetherAnInstanceHasTheWorkload()
         {
             VisualStudio2017("vs2017", "/opt/vs2017", InstanceStateRegistered, "Microsoft.VisualStudio.Workload.Universal");
 
             Assert.True(VS2017Instance.GetVS2017Instance("UWP"));
             Assert.False(VS2017Instance.GetVS2017Instance("MVC"));
+
+            // Whichever instance comes last, the other one's workload counts too.
+            VisualStudio2017("vs2019", "/opt/vs2019", InstanceStateRegistered, "Microsoft.VisualStudio.Workload.NetWeb");
+            Assert.True(VS2017Instance.GetVS2017Instance("UWP"));
+            Assert.True(VS2017Instance.GetVS2017Instance("MVC"));
         }
 
         const int InstanceStateLocal = 1, InstanceStateRegistered = 2;

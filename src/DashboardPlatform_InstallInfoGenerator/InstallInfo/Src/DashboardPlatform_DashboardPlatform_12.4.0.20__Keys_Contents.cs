@@ -81,6 +81,11 @@ namespace InstallInfoGenerator
                         reader.Read();
                         verionsInstalled = reader.GetAttribute("Version");
                         reader.Close();
+                        if (verionsInstalled == version)
+                        {
+                            platformNode = chkverion1;
+                            break;
+                        }
                     }
                 }
                 {

@@ -23,7 +23,7 @@ public class VS2017Instance
             do
             {
                 e.Next(1, instances, out fetched);
-                if (fetched > 0)
+                if (fetched > 0 && instanceVersion == string.Empty)
                     instanceVersion = PrintInstance(instances[0], helper, platform);
             }
             while (fetched > 0);
