@@ -16,7 +16,7 @@ namespace InstallInfoGenerator
 
         RegistryKey key, tempKey;
         string path;
-        string verionsInstalled;
+        string versionInstalled;
 
         int checkSiblingNode;
 
@@ -65,40 +65,40 @@ namespace InstallInfoGenerator
             XmlDocument allInstalledVersion = new XmlDocument();
             allInstalledVersion.XmlResolver = null;
             allInstalledVersion.Load(xmlFile);
-            string currentPlatform = platform, attributeName = "Version";
+            string attributeName = "Version";
             XmlElement createNode;
             XmlElement childNode;
             XmlNodeList node = allInstalledVersion.SelectNodes("//" + rootNodeName);
-            verionsInstalled = null;
-            foreach (XmlNode version1 in node)
+            versionInstalled = null;
+            foreach (XmlNode studiosNode in node)
             {
-                XmlNode platformNode = allInstalledVersion.GetElementsByTagName(currentPlatform)[checkSiblingNode];
-                foreach (XmlNode chkverion1 in node[0].ChildNodes)
+                XmlNode platformNode = allInstalledVersion.GetElementsByTagName(platform)[checkSiblingNode];
+                foreach (XmlNode versionNode in node[0].ChildNodes)
                 {
                     if(platformNode != null)
                     {
-                        XmlNodeReader reader = new XmlNodeReader(chkverion1);
+                        XmlNodeReader reader = new XmlNodeReader(versionNode);
                         reader.Read();
-                        verionsInstalled = reader.GetAttribute("Version");
+                        versionInstalled = reader.GetAttribute("Version");
                         reader.Close();
-                        if (verionsInstalled == version)
+                        if (versionInstalled == version)
                         {
-                            platformNode = chkverion1;
+                            platformNode = versionNode;
                             break;
                         }
                     }
                 }
                 {
-                    if (verionsInstalled != version)
+                    if (versionInstalled != version)
                     {                        
-                        createNode = allInstalledVersion.CreateElement(currentPlatform);
+                        createNode = allInstalledVersion.CreateElement(platform);
                         createNode.SetAttribute(attributeName, version);
                         childNode = allInstalledVersion.CreateElement("Keys");
                         createNode.AppendChild(childNode);
                         childNode = allInstalledVersion.CreateElement(PathType);
                         childNode.InnerText = path;
                         createNode.AppendChild(childNode);
-                        version1.AppendChild(createNode);
+                        studiosNode.AppendChild(createNode);
                     }
                     else
                     {

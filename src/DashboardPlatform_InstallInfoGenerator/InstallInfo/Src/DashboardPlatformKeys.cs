@@ -12,7 +12,7 @@ namespace InstallInfoGenerator
         string CurrentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         RegistryKey key;
-        string verionsInstalled;
+        string versionInstalled;
         /// <summary>
         /// This Method finds whether the Dashboard Platform Keys Value Is Installed 
         /// If Installed it calls the Parse Method
@@ -31,20 +31,20 @@ namespace InstallInfoGenerator
                 key = Registry.LocalMachine.OpenSubKey(registryPath);
                 if (key != null)
                 {
-                    foreach (var DashboardPlatformKeys in key.GetValueNames())
+                    foreach (var DashboardPlatformKey in key.GetValueNames())
                     {
-                        if(DashboardPlatformKeys != null && DashboardPlatformKeys != string.Empty)
+                        if(DashboardPlatformKey != null && DashboardPlatformKey != string.Empty)
                         {
-                            makeVersionString = DashboardPlatformKeys.Trim();
+                            makeVersionString = DashboardPlatformKey.Trim();
                             char[] charArray = makeVersionString.ToCharArray();
-                            string verion = string.Empty;
+                            string version = string.Empty;
                             if (charArray[4] == 'e')
                             {
-                                verion = charArray[2] + "." + charArray[6] + "." + charArray[10];
+                                version = charArray[2] + "." + charArray[6] + "." + charArray[10];
                             }
                             else
                             {
-                                verion = charArray[2].ToString() + charArray[4] + "." + charArray[8] + "." + charArray[12];
+                                version = charArray[2].ToString() + charArray[4] + "." + charArray[8] + "." + charArray[12];
 
                             }
                             #region allow only corresponding keys for Metro/HTML5 development
@@ -61,18 +61,18 @@ namespace InstallInfoGenerator
                                         charArray = readValue.ToCharArray();
                                         if (charArray[4] == 'e')
                                         {
-                                            verion = charArray[2] + "." + charArray[6] + "." + charArray[10];
+                                            version = charArray[2] + "." + charArray[6] + "." + charArray[10];
                                         }
                                         else
                                         {
-                                            verion = charArray[2].ToString() + charArray[4] + "." + charArray[8] + "." + charArray[12];
+                                            version = charArray[2].ToString() + charArray[4] + "." + charArray[8] + "." + charArray[12];
                                         }
 
-                                        XMLParse(verion, makeVersionString, rootNodeName);
+                                        XMLParse(version, makeVersionString, rootNodeName);
                                     }
                                     else
                                     {
-                                        XMLParse(verion, makeVersionString, rootNodeName);
+                                        XMLParse(version, makeVersionString, rootNodeName);
                                     }
                                 }
                             }
@@ -103,10 +103,10 @@ namespace InstallInfoGenerator
                 {
                     XmlNodeReader reader = new XmlNodeReader(versionNodes);
                     reader.Read();
-                    verionsInstalled = reader.GetAttribute("Version");
+                    versionInstalled = reader.GetAttribute("Version");
                     reader.Close();
                     #region Changes To Write Keys to correct versions
-                    if (verionsInstalled.Contains(version))
+                    if (versionInstalled.Contains(version))
                     {
                        
                         createNode = allInstalledVersion.CreateElement("Key");
