@@ -23,7 +23,7 @@ namespace InstallInfoGenerator
         private string isiis75installed;
         private string isiis80installed;
 
-        public void IIS1()
+        public void IISInformation()
         {
             IISInfo();
             XMLParse();

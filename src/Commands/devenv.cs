@@ -23,11 +23,11 @@ namespace InstallInfoGenerator
 
         public void IDE()
         {
-            Devenv1();
+            DevenvInfo();
             XMLParse();
         }
 
-        public void Devenv1()
+        public void DevenvInfo()
         {           
             is2017installedPath = GetVS2017InstallationPath();
             if (System.IO.File.Exists(System.IO.Path.Combine(is2017installedPath, @"Common7\IDE\devenv.exe")))

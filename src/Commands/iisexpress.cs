@@ -24,7 +24,7 @@ namespace InstallInfoGenerator
         string isiisexp80installed;
         string isiisexp100installed;
 
-        public void IISExpress1()
+        public void IISExpressInformation()
         {
             IISExpressInfo();
             XMLParse();

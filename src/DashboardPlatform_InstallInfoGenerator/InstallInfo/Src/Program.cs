@@ -145,7 +145,7 @@ namespace InstallInfoGenerator
                         
                     }   
                 }
-                if (IsRepalceInstallInfoXMLFile())
+                if (IsReplaceInstallInfoXMLFile())
                 {  
                 XMLParsesMinimalInstall(isMinimalInstalled);
                 DashboardPlatform DashboardPlatform = new DashboardPlatform();
@@ -156,10 +156,10 @@ namespace InstallInfoGenerator
                 Framework.Frameworkinstalled();
                 Browser br = new Browser();
                 br.Browsers();
-                IIS i = new IIS();
-                i.IIS1();
+                IIS iis = new IIS();
+                iis.IISInformation();
                 IISExpress iexpress = new IISExpress();
-                iexpress.IISExpress1();
+                iexpress.IISExpressInformation();
                 ASPMVC asp = new ASPMVC();
                 asp.MVC();
                 OS OS = new OS();
@@ -182,7 +182,7 @@ namespace InstallInfoGenerator
             return 0;
         }
 
-        private static bool IsRepalceInstallInfoXMLFile()
+        private static bool IsReplaceInstallInfoXMLFile()
         {
             bool IsInstallSuccess = false;
             if (File.Exists("InstallInfo.xml"))
@@ -214,11 +214,11 @@ namespace InstallInfoGenerator
                     XmlDocument allInstalledVersion = new XmlDocument();
                     allInstalledVersion.XmlResolver = null;
                     allInstalledVersion.Load(xmlFile);
-                    XmlNodeList PortNumber = allInstalledVersion.GetElementsByTagName("IIS");
-                    PortNumber[0].ChildNodes[11].InnerText = portNumber;
+                    XmlNodeList iisNodes = allInstalledVersion.GetElementsByTagName("IIS");
+                    iisNodes[0].ChildNodes[11].InnerText = portNumber;
                     if (!String.IsNullOrEmpty(siteName))
                     {
-                        PortNumber[0].ChildNodes[10].InnerText = siteName;
+                        iisNodes[0].ChildNodes[10].InnerText = siteName;
                     }
                     allInstalledVersion.Save(xmlFile);
                 }
@@ -243,8 +243,8 @@ namespace InstallInfoGenerator
                     XmlDocument allInstalledVersion = new XmlDocument();
                     allInstalledVersion.XmlResolver = null;
                     allInstalledVersion.Load(xmlFile);
-                    XmlNodeList PortNumber = allInstalledVersion.GetElementsByTagName("IIS");
-                    PortNumber[0].ChildNodes[9].InnerText = portNumber;
+                    XmlNodeList iisNodes = allInstalledVersion.GetElementsByTagName("IIS");
+                    iisNodes[0].ChildNodes[9].InnerText = portNumber;
                     allInstalledVersion.Save(xmlFile);
                 }
             }
@@ -274,15 +274,15 @@ namespace InstallInfoGenerator
 
         public static string GetPortNo(int nodeLevel, string tagname)
         {
-            string Port = "InstallInfo.xml";            
-            if (File.Exists(Port))
+            string xmlFile = "InstallInfo.xml";            
+            if (File.Exists(xmlFile))
             {
                 try
                 {
-                    XmlDocument SamplesPort = new XmlDocument();
-                    SamplesPort.XmlResolver = null;
-                    SamplesPort.Load(Port);
-                    return SamplesPort.GetElementsByTagName(tagname)[0].ChildNodes[nodeLevel].InnerText;
+                    XmlDocument allInstalledVersion = new XmlDocument();
+                    allInstalledVersion.XmlResolver = null;
+                    allInstalledVersion.Load(xmlFile);
+                    return allInstalledVersion.GetElementsByTagName(tagname)[0].ChildNodes[nodeLevel].InnerText;
                 }
                 catch (Exception)
                 {
@@ -301,8 +301,7 @@ namespace InstallInfoGenerator
             {
                 try
                 {
-                    string versionString = (string)(iisKey.GetValue("VersionString"));
-                    iisInstallPath = (string)(iisKey.GetValue("InstallPath"));
+                    iisInstallPath = (string)iisKey.GetValue("InstallPath");
                     if (String.IsNullOrEmpty(iisInstallPath))
                     {
                         return false;
