@@ -90,17 +90,17 @@ namespace InstallInfoGenerator
             string ASPMVC = "ASPMVC";
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName(ASPMVC);
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName(ASPMVC);
             NodeList[0].ChildNodes[0].InnerText = isMVC4installedPath;
             NodeList[0].ChildNodes[1].InnerText = isMVC4VS2010installedPath;
             NodeList[0].ChildNodes[2].InnerText = isMVC4VS2012installedPath;
             NodeList[0].ChildNodes[3].InnerText = isMVC5installedPath;
             NodeList[0].ChildNodes[4].InnerText = is2017MVCinstalled.ToString();
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
 
         }
     }

@@ -128,13 +128,13 @@ namespace InstallInfoGenerator
         {
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName("AntiVirus");
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("AntiVirus");
             NodeList[0].ChildNodes[0].InnerText = AntiVirusProduct;
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
         }
     }
 }

@@ -76,17 +76,17 @@ namespace InstallInfoGenerator
             {
                 string InstallInfoXml = "InstallInfo.xml";
 
-                XmlDocument x1 = new XmlDocument();
-                x1.Load(InstallInfoXml);
+                XmlDocument allInstalledVersion = new XmlDocument();
+                allInstalledVersion.Load(InstallInfoXml);
 
-                XmlNodeList NodeList = x1.GetElementsByTagName("IIS");
+                XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("IIS");
                 NodeList[0].ChildNodes[0].InnerText = isiis80installed;
                 NodeList[0].ChildNodes[1].InnerText = isiis75installed;
                 NodeList[0].ChildNodes[2].InnerText = isiis70installed;
                 NodeList[0].ChildNodes[3].InnerText = isiis60installed;
                 NodeList[0].ChildNodes[4].InnerText = isiis51installed;
 
-                x1.Save(InstallInfoXml);
+                allInstalledVersion.Save(InstallInfoXml);
             }
             catch (Exception ex)
             {

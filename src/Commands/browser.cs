@@ -101,16 +101,16 @@ namespace InstallInfoGenerator
         {
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName("Browsers");
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("Browsers");
             NodeList[0].ChildNodes[1].InnerText = isFirefoxinstalledVersion;
             NodeList[0].ChildNodes[0].InnerText = isIEinstalledVersion;
             NodeList[0].ChildNodes[2].InnerText = isOperainstalledVersion;
             NodeList[0].ChildNodes[3].InnerText = isSafariinstalledVersion;
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
         }
     }
 }

@@ -125,16 +125,16 @@ namespace InstallInfoGenerator
         {
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName("VSIDE");
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("VSIDE");
             NodeList[0].ChildNodes[0].InnerText = is2017installedPath;
             NodeList[0].ChildNodes[1].InnerText = is2015installedPath;
             NodeList[0].ChildNodes[2].InnerText = is2013installedPath;
             NodeList[0].ChildNodes[3].InnerText = is2012installedPath;
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
         }
     }
 }

@@ -97,17 +97,17 @@ namespace InstallInfoGenerator
         {
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName("IIS");
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("IIS");
             NodeList[0].ChildNodes[5].InnerText = isiisexp100installed;
             NodeList[0].ChildNodes[6].InnerText = isiisexp80installed;
             NodeList[0].ChildNodes[7].InnerText = isiisexp75installed;
             NodeList[0].ChildNodes[8].InnerText = isiisexp70installed;
             NodeList[0].ChildNodes[12].InnerText = "localhost";//IIS Nodes
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
         }
 
     }

@@ -202,29 +202,29 @@ namespace InstallInfoGenerator
         {
             string InstallInfoXml = "InstallInfo.xml";
 
-            XmlDocument x1 = new XmlDocument();
-            x1.Load(InstallInfoXml);
+            XmlDocument allInstalledVersion = new XmlDocument();
+            allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = x1.GetElementsByTagName("Framework40");
-            NodeList[0].ChildNodes[0].InnerText = isFramework40installedPath;
-            NodeList[0].ChildNodes[1].InnerText = isFramework40ServicePackVersion;
-            NodeList[0].ChildNodes[2].InnerText = isFramework40MSBuildinstalledPath;
-            NodeList[0].ChildNodes[3].InnerText = isFramework40AssembliesinstalledPath;
+            XmlNodeList framework40Nodes = allInstalledVersion.GetElementsByTagName("Framework40");
+            framework40Nodes[0].ChildNodes[0].InnerText = isFramework40installedPath;
+            framework40Nodes[0].ChildNodes[1].InnerText = isFramework40ServicePackVersion;
+            framework40Nodes[0].ChildNodes[2].InnerText = isFramework40MSBuildinstalledPath;
+            framework40Nodes[0].ChildNodes[3].InnerText = isFramework40AssembliesinstalledPath;
 
-            XmlNodeList NodeList1 = x1.GetElementsByTagName("Framework35");
-            NodeList1[0].ChildNodes[0].InnerText = isFramework35installedPath;
-            NodeList1[0].ChildNodes[1].InnerText = isFramework35ServicePackVersion;
-            NodeList1[0].ChildNodes[2].InnerText = isFramework35MSBuildinstalledPath;
-            NodeList1[0].ChildNodes[3].InnerText = isFramework35AssembliesinstalledPath;
+            XmlNodeList framework35Nodes = allInstalledVersion.GetElementsByTagName("Framework35");
+            framework35Nodes[0].ChildNodes[0].InnerText = isFramework35installedPath;
+            framework35Nodes[0].ChildNodes[1].InnerText = isFramework35ServicePackVersion;
+            framework35Nodes[0].ChildNodes[2].InnerText = isFramework35MSBuildinstalledPath;
+            framework35Nodes[0].ChildNodes[3].InnerText = isFramework35AssembliesinstalledPath;
 
-            XmlNodeList NodeList2 = x1.GetElementsByTagName("Framework20");
-            NodeList2[0].ChildNodes[0].InnerText = isFramework20installedPath;
-            NodeList2[0].ChildNodes[1].InnerText = isFramework20ServicePackVersion;
-            NodeList2[0].ChildNodes[2].InnerText = isFramework20MSBuildinstalledPath;
-            NodeList2[0].ChildNodes[3].InnerText = isFramework20AssembliesinstalledPath;
+            XmlNodeList framework20Nodes = allInstalledVersion.GetElementsByTagName("Framework20");
+            framework20Nodes[0].ChildNodes[0].InnerText = isFramework20installedPath;
+            framework20Nodes[0].ChildNodes[1].InnerText = isFramework20ServicePackVersion;
+            framework20Nodes[0].ChildNodes[2].InnerText = isFramework20MSBuildinstalledPath;
+            framework20Nodes[0].ChildNodes[3].InnerText = isFramework20AssembliesinstalledPath;
 
 
-            x1.Save(InstallInfoXml);
+            allInstalledVersion.Save(InstallInfoXml);
         }
     }
 }

@@ -143,11 +143,11 @@ namespace InstallInfoGenerator
             XmlDocument allInstalledVersion = new XmlDocument();
             allInstalledVersion.XmlResolver = null;
             allInstalledVersion.Load(xmlFile);
-            XmlNodeList framework = allInstalledVersion.GetElementsByTagName("OS");
-            framework[0].ChildNodes[0].InnerText = operatingSystem;
-            framework[0].ChildNodes[1].InnerText = servicePack;
-            framework[0].ChildNodes[2].InnerText = OSVersion;
-            framework[0].ChildNodes[3].InnerText = OSArchitecture;
+            XmlNodeList osNodes = allInstalledVersion.GetElementsByTagName("OS");
+            osNodes[0].ChildNodes[0].InnerText = operatingSystem;
+            osNodes[0].ChildNodes[1].InnerText = servicePack;
+            osNodes[0].ChildNodes[2].InnerText = OSVersion;
+            osNodes[0].ChildNodes[3].InnerText = OSArchitecture;
             allInstalledVersion.Save(xmlFile);
         }
     }
