@@ -87,13 +87,12 @@ namespace InstallInfoGenerator
 
         public void XMLParse()
         {
-            string ASPMVC = "ASPMVC";
             string InstallInfoXml = "InstallInfo.xml";
 
             XmlDocument allInstalledVersion = new XmlDocument();
             allInstalledVersion.Load(InstallInfoXml);
 
-            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName(ASPMVC);
+            XmlNodeList NodeList = allInstalledVersion.GetElementsByTagName("ASPMVC");
             NodeList[0].ChildNodes[0].InnerText = isMVC4installedPath;
             NodeList[0].ChildNodes[1].InnerText = isMVC4VS2010installedPath;
             NodeList[0].ChildNodes[2].InnerText = isMVC4VS2012installedPath;

@@ -31,19 +31,19 @@ namespace InstallInfoGenerator
 
                 ManagementScope scope = new ManagementScope(wmipath, conn);
                 scope.Connect();
-                ObjectQuery xyz = new ObjectQuery("SELECT * FROM AntivirusProduct");
-                ManagementObjectSearcher abc = new ManagementObjectSearcher(scope, xyz);
-                ManagementObjectCollection allProductCollection = abc.Get();
+                ObjectQuery query = new ObjectQuery("SELECT * FROM AntivirusProduct");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                ManagementObjectCollection allProductCollection = searcher.Get();
 
                 if (allProductCollection.Count < 1)
                 {
                     try
                     {
-                        var scope1 = new ManagementScope(machineName + "\\root\\SecurityCenter", conn);
-                        scope1.Connect();
-                        ObjectQuery xyz1 = new ObjectQuery("SELECT * FROM AntivirusProduct");
-                        ManagementObjectSearcher abc1 = new ManagementObjectSearcher(scope1, xyz1);
-                        allProductCollection = abc1.Get();
+                        var securityCenterScope = new ManagementScope(machineName + "\\root\\SecurityCenter", conn);
+                        securityCenterScope.Connect();
+                        ObjectQuery securityCenterQuery = new ObjectQuery("SELECT * FROM AntivirusProduct");
+                        ManagementObjectSearcher securityCenterSearcher = new ManagementObjectSearcher(securityCenterScope, securityCenterQuery);
+                        allProductCollection = securityCenterSearcher.Get();
                     }
                     catch { }
                 }
@@ -86,7 +86,6 @@ namespace InstallInfoGenerator
         {
             try
             {
-                String AntiVirusVersion = string.Empty;
                 String filepath = string.Empty;
                 if (File.Exists(AntiVirusFilePath) == true)
                 {
@@ -109,8 +108,7 @@ namespace InstallInfoGenerator
                 }
                 if (File.Exists(filepath) == true)
                 {
-                    AntiVirusVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(filepath).ProductVersion;
-                    return AntiVirusVersion;
+                    return System.Diagnostics.FileVersionInfo.GetVersionInfo(filepath).ProductVersion;
                 }
                 else
                 {
