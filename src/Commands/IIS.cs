@@ -15,7 +15,7 @@ namespace InstallInfoGenerator
     {
         private RegistryKey key;
         private String Version;
-        private string Version1;
+        private string VersionNumber;
         
         private string isiis51installed;
         private string isiis60installed;
@@ -41,24 +41,24 @@ namespace InstallInfoGenerator
 
                     if (File.Exists(iispath + @"\Microsoft.Web.Management.dll") && (Version != null))
                     {
-                        Version1 = Regex.Replace(Version, @"[a-zA-Z ]", "");
-                        if (Version1 == "8.0")
+                        VersionNumber = Regex.Replace(Version, @"[a-zA-Z ]", "");
+                        if (VersionNumber == "8.0")
                         {
                             isiis80installed = iispath;
                         }
-                        else if (Version1 == "7.5")
+                        else if (VersionNumber == "7.5")
                         {
                             isiis75installed = iispath;
                         }
-                        else if (Version1 == "7.0")
+                        else if (VersionNumber == "7.0")
                         {
                             isiis70installed = iispath;
                         }
-                        else if (Version1 == "6.0")
+                        else if (VersionNumber == "6.0")
                         {
                             isiis60installed = iispath;
                         }
-                        else if (Version1 == "5.1")
+                        else if (VersionNumber == "5.1")
                         {
                             isiis51installed = iispath;
                         }
@@ -109,10 +109,10 @@ namespace InstallInfoGenerator
                             if (binding.Protocol == "http")
                             {
 
-                                string bindingInfo = binding.BindingInformation.ToString();
-                                string[] ToDisplay = bindingInfo.Split(':');
+                                string bindingInfo = binding.BindingInformation;
+                                string[] bindingFields = bindingInfo.Split(':');
 
-                                if (ToDisplay[ToDisplay.Length - 2].Equals(customPortNumber))
+                                if (bindingFields[bindingFields.Length - 2].Equals(customPortNumber))
                                 {
                                     findPortNumber = false;
                                     break;

@@ -12,7 +12,7 @@ namespace InstallInfoGenerator
     internal class Browser
     {
         private String Version;
-        private String Version1;
+        private String VersionNumber;
         private String Path;
         private RegistryKey key;
         private string isIEinstalledVersion;
@@ -39,10 +39,10 @@ namespace InstallInfoGenerator
                 Version = (String)key.GetValue("Version");
                 if (Version != null)
                 {
-                    Version1 = Regex.Match(Version, @"\d+\.\d+", RegexOptions.None).Value;
-                    if (Version1 != null)
+                    VersionNumber = Regex.Match(Version, @"\d+\.\d+", RegexOptions.None).Value;
+                    if (VersionNumber != null)
                     {
-                        isIEinstalledVersion = Version1;
+                        isIEinstalledVersion = VersionNumber;
                     }
                 }
             }
@@ -56,10 +56,10 @@ namespace InstallInfoGenerator
                 Version = (String)key.GetValue("CurrentVersion");
                 if (Version != null)
                 {
-                    Version1 = Regex.Match(Version, @"...", RegexOptions.None).Value;
-                    if (Version1 != null)
+                    VersionNumber = Regex.Match(Version, @"...", RegexOptions.None).Value;
+                    if (VersionNumber != null)
                     {
-                        isFirefoxinstalledVersion = Version1.Trim(new char[] { '.' });
+                        isFirefoxinstalledVersion = VersionNumber.Trim(new char[] { '.' });
                     }
                 }
             }

@@ -17,7 +17,7 @@ namespace InstallInfoGenerator
         string PortNo = string.Empty;
         RegistryKey key;
         RegistryKey temppath;
-        string Version1;
+        string VersionNumber;
         string[] iisversion;
         string isiisexp70installed;
         string isiisexp75installed;
