@@ -19,20 +19,20 @@ public class VS2017Instance
             var helper = (ISetupHelper)query;
             int fetched;
             var instances = new ISetupInstance[1];
-            string instanceVersion = string.Empty;
+            string instanceWorkload = string.Empty;
             do
             {
                 e.Next(1, instances, out fetched);
-                if (fetched > 0 && instanceVersion == string.Empty)
-                    instanceVersion = PrintInstance(instances[0], helper, platform);
+                if (fetched > 0 && instanceWorkload == string.Empty)
+                    instanceWorkload = GetInstanceWorkload(instances[0], helper, platform);
             }
             while (fetched > 0);
             e.Next(1, instances, out fetched);
-            if (instanceVersion.Equals("Microsoft.VisualStudio.Workload.NetWeb") && platform.ToLower().Equals("mvc"))
+            if (instanceWorkload.Equals("Microsoft.VisualStudio.Workload.NetWeb") && platform.ToLower().Equals("mvc"))
             {
                 return true;
             }
-            else if (instanceVersion.Contains("Microsoft.VisualStudio.Workload.Universal") && platform.ToLower().Equals("uwp"))
+            else if (instanceWorkload.Contains("Microsoft.VisualStudio.Workload.Universal") && platform.ToLower().Equals("uwp"))
             {
                 return true;
             }
@@ -52,31 +52,31 @@ public class VS2017Instance
         }
     }
 
-    private static string PrintInstance(ISetupInstance instance, ISetupHelper helper, string platform)
+    private static string GetInstanceWorkload(ISetupInstance instance, ISetupHelper helper, string platform)
     {
         var instance2 = (ISetupInstance2)instance;
         var state = instance2.GetState();
 
         if ((state & InstanceState.Registered) == InstanceState.Registered)
         {
-            return PrintWorkloads(instance2.GetPackages(), platform);
+            return GetWorkload(instance2.GetPackages(), platform);
         }
         return string.Empty;
     }
 
-    private static string PrintWorkloads(ISetupPackageReference[] packages, string platform)
+    private static string GetWorkload(ISetupPackageReference[] packages, string platform)
     {
         foreach (var package in packages
             .Where(package => string.Equals(package.GetType(), "Workload", StringComparison.OrdinalIgnoreCase))
             .OrderBy(package => package.GetId()))
         {
-            if (package.GetId().ToString().ToLower().Contains("microsoft.visualstudio.workload.netweb") && platform.ToLower().Equals("mvc"))
+            if (package.GetId().ToLower().Contains("microsoft.visualstudio.workload.netweb") && platform.ToLower().Equals("mvc"))
             {
-                return package.GetId().ToString();
+                return package.GetId();
             }
-            if (package.GetId().ToString().ToLower().Contains("microsoft.visualstudio.workload.universal") && platform.ToLower().Equals("uwp"))
+            if (package.GetId().ToLower().Contains("microsoft.visualstudio.workload.universal") && platform.ToLower().Equals("uwp"))
             {
-                return package.GetId().ToString();
+                return package.GetId();
             }
         }
         return string.Empty;
