@@ -11,7 +11,7 @@ namespace InstallInfoGenerator
 {
     internal class Devenv
     {
-        private string version;
+        private string installDir;
         private RegistryKey key;
         [DllImport("Microsoft.VisualStudio.Setup.Configuration.Native.dll", ExactSpelling = true)]
         private static extern int GetSetupConfiguration([MarshalAs(UnmanagedType.Interface), Out] out ISetupConfiguration configuration, IntPtr reserved);
@@ -42,25 +42,25 @@ namespace InstallInfoGenerator
             key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\14.0");
             if (key != null)
             {
-                version = (string)key.GetValue("InstallDir");
-                if (!string.IsNullOrEmpty(version) && File.Exists(string.Format("{0}\\devenv.exe", version)))
-                    is2015installedPath = version + @"devenv.exe";
+                installDir = (string)key.GetValue("InstallDir");
+                if (!string.IsNullOrEmpty(installDir) && File.Exists(string.Format("{0}\\devenv.exe", installDir)))
+                    is2015installedPath = installDir + @"devenv.exe";
             }
 
             key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\12.0");
             if (key != null)
             {
-                version = (string)key.GetValue("InstallDir");
-                if (File.Exists(String.Format("{0}\\devenv.exe", version)))
-                    is2013installedPath = version + @"devenv.exe";
+                installDir = (string)key.GetValue("InstallDir");
+                if (File.Exists(String.Format("{0}\\devenv.exe", installDir)))
+                    is2013installedPath = installDir + @"devenv.exe";
             }
 
             key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\11.0");
             if (key != null)
             {
-                version = (string)key.GetValue("InstallDir");
-                if (File.Exists(String.Format("{0}\\devenv.exe", version)))
-                    is2012installedPath = version + @"devenv.exe";
+                installDir = (string)key.GetValue("InstallDir");
+                if (File.Exists(String.Format("{0}\\devenv.exe", installDir)))
+                    is2012installedPath = installDir + @"devenv.exe";
 
             }
 
